@@ -27,9 +27,9 @@ namespace Tester
         }
         #endregion
         private string m_strRSAParamXML=
-            "<RSAKeyValue><Modulus>MODULUS_PLACEHOLDER</Modulus><Exponent>AQAB</Exponent><P>P_PLACEHOLDER</P>"
-            +"<Q>Q_PLACEHOLDER</Q><DP>DP_PLACEHOLDER</DP><DQ>DQ_PLACEHOLDER</DQ><InverseQ>INVERSEQ_PLACEHOLDER</InverseQ>"
-            +"<D>D_PLACEHOLDER</D></RSAKeyValue>";
+            "<RSAKeyValue><Modulus>n5xrNlHCeHzMrqnY046LneGYTsw9/7B1QvRlhIQJjNChxnLBHsUBqmCUz9QTTsnW0QnWvcKjAy1NoIPbPY+k+n3kMk58Rc/c2eMJKjTQf5qsQ6EIU5tFTqsGKvMpqfZTgm9ybxxlAk38r5EsOkZ/9hAe9QxuKOnhhimKc6F8sgU=</Modulus><Exponent>AQAB</Exponent><P>rSWQZ/C+MRsWT/t/RZxSfphvLxIh/nmkZoUmPr2m+g2krqSpaMnZB4EuUlpwRF+k9/QMDAhu1It+/Fgppj9qMQ==</P>"
+            +"<Q>6/y7SmSyPzlmuK+ajtq2qYiQEWKgDuCmORMGGvyUcvsAxQVQUX3YpYJ4nBXhyr2KD+1ohtUwlz5blYq/wN28FQ==</Q><DP>Nosfy25uK3/x7m42cJJG9nREihp3NPfSzyzgmGEcCadkmlNqvoTfZlrOYcj1lsRebnGlneDGMRRkg0+uhx1w8Q==</DP><DQ>Su7jYcn7t4u4jGhmQXo9ijOs23hfrpmy7miWBbeyQ5hkNCttx5KYWmXFenqQSdpJnqkaCcZkOYI5fpCiNtGxyQ==</DQ><InverseQ>mBRc+4jmQGRsjm69JYnbBUOjAzGhi65djai0HpLKLa4TixuAO5zKIAq3y9pdtcYFR5eWpwF8DhMva90KNROqEQ==</InverseQ>"
+            +"<D>XNf2HXDNuJyPy4INGHKwkDQsDpoL7nHMpBfZ/Y14qKqrj+4snCNo5pyrs4DfglMyXAJnIZbYj/6ISzioDVVDV2xpxiVLCY86mRiE4u3I3HegvzOWY3K0JHQplZHXGetO2uCzKGTcPIyGkBlpSJj/IluOuu77vp7UUgIzeNqfvYE=</D></RSAKeyValue>";
 
         private string m_strModulusBase64="0Stako1hR26FFRkgxKhCSe6cVnHJBWmUfW+Et6GSIUshpi8mx0l73eJPC+MserBnIEI"
              +"sBhJ3y0+clyifSpAJVcpdF8oW56ESI8clP/J1PnwqAtRR/Vn0HZ2JlhFOK4bRf0i2rhw29M1jWoO98NBOxjQOew5SeJhDW6sQiK06v4c=";
