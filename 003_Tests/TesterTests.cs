@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using System.Windows.Forms;
 using Tester;
 using Xunit;
 
@@ -37,6 +38,19 @@ namespace Tests
             Assert.Equal(5, parts.Length);
             foreach (string part in parts.Skip(1))
                 Assert.StartsWith(secret + Environment.NewLine, part);
+        }
+
+        [Fact]
+        public void CreateKeysPrintsALoadableKeyAndCopiesIt()
+        {
+            string output = RunMain("createkeys");
+            string[] lines = output.Split(new[] { "\r\n" }, StringSplitOptions.None);
+            RSACryptoServiceProvider RSA = new RSACryptoServiceProvider();
+            RSA.FromXmlString(lines[0]);
+
+            // Exporting the private parameters throws where the XML holds only the public key.
+            Assert.Equal("Modulus = " + Convert.ToBase64String(RSA.ExportParameters(true).Modulus), lines[1]);
+            Assert.Equal(output, Clipboard.GetText() + Environment.NewLine);
         }
 
         [Fact]

@@ -23,7 +23,10 @@ namespace Tester
         static void Main(string[] args)
         {
             Program p = new Program();
-            p.RunTests();
+            if (args.Length == 1 && args[0] == "createkeys")
+                p.CreateKeysToClipboard();
+            else
+                p.RunTests();
         }
         #endregion
         private string m_strRSAParamXML=
