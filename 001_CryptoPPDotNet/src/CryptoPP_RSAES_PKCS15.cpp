@@ -18,9 +18,10 @@ public:
     int GetPublicKey(bool exponent, byte* out) const
     {
         const Integer& value = exponent ? m_privateKey.GetPublicExponent() : m_privateKey.GetModulus();
+        int size = (int)value.MinEncodedSize();
         if (out)
-            value.Encode(out, value.MinEncodedSize());
-        return (int)value.MinEncodedSize();
+            value.Encode(out, size);
+        return size;
     }
 
     // Another party's public key, big-endian unsigned as in .NET's RSAParameters.
