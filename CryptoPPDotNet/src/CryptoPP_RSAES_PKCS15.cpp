@@ -1,6 +1,6 @@
 // Native half of CryptoPPDotNet.RSAES_PKCS15: RSA with PKCS#1 v1.5 padding on Crypto++, reached
-// through the DllImports of Module1. No C++ exception leaves the exported functions: a failure
-// returns -1 (or a null object), which the managed side turns into a CryptographicException.
+// through the DllImports of NativeMethods. No C++ exception leaves the exported functions: a
+// failure returns -1 (or a null object), which the managed side turns into a CryptographicException.
 #include <cryptopp/osrng.h>
 #include <cryptopp/rsa.h>
 #include <algorithm>
@@ -88,7 +88,7 @@ extern "C"
         catch (...) { return nullptr; }
     }
 
-    void bnz(CryptoPP_RSAES_PKCS15* p) { p->~CryptoPP_RSAES_PKCS15(); }
+    void destruct(CryptoPP_RSAES_PKCS15* p) { p->~CryptoPP_RSAES_PKCS15(); }
 
     void deallocate(CryptoPP_RSAES_PKCS15* p) { ::operator delete(p); }
 

@@ -17,7 +17,7 @@ namespace CryptoPPDotNet
         /// </summary>
         public unsafe RSAES_PKCS15()
         {
-            this.m_pRSA = Module1.create();
+            this.m_pRSA = NativeMethods.create();
             if (this.m_pRSA == null)
                 throw new CryptographicException("Crypto++ could not create an RSA key pair.");
         }
@@ -33,7 +33,7 @@ namespace CryptoPPDotNet
         /// </summary>
         public unsafe byte[] EncryptPrivateKey(byte[] pbPlaintext)
         {
-            return Run(pbOutput => { fixed (byte* pbInput = pbPlaintext) return Module1.Encrypt(this.m_pRSA, false, pbInput, pbPlaintext.Length, pbOutput); });
+            return Run(pbOutput => { fixed (byte* pbInput = pbPlaintext) return NativeMethods.Encrypt(this.m_pRSA, false, pbInput, pbPlaintext.Length, pbOutput); });
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace CryptoPPDotNet
         /// </summary>
         public unsafe byte[] DecryptPrivateKey(byte[] pbCiphertext)
         {
-            return Run(pbOutput => { fixed (byte* pbInput = pbCiphertext) return Module1.Decrypt(this.m_pRSA, pbInput, pbCiphertext.Length, pbOutput); });
+            return Run(pbOutput => { fixed (byte* pbInput = pbCiphertext) return NativeMethods.Decrypt(this.m_pRSA, pbInput, pbCiphertext.Length, pbOutput); });
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace CryptoPPDotNet
         /// </summary>
         public unsafe byte[] EncryptPublicKey(byte[] pbPlaintext)
         {
-            return Run(pbOutput => { fixed (byte* pbInput = pbPlaintext) return Module1.Encrypt(this.m_pRSA, true, pbInput, pbPlaintext.Length, pbOutput); });
+            return Run(pbOutput => { fixed (byte* pbInput = pbPlaintext) return NativeMethods.Encrypt(this.m_pRSA, true, pbInput, pbPlaintext.Length, pbOutput); });
         }
 
         /// <summary>
@@ -57,8 +57,8 @@ namespace CryptoPPDotNet
         /// </summary>
         public unsafe void GetPublicKey(ref byte[] Modulus, ref byte[] Exponent)
         {
-            Modulus = Run(pbOutput => Module1.GetPublicKey(this.m_pRSA, false, pbOutput));
-            Exponent = Run(pbOutput => Module1.GetPublicKey(this.m_pRSA, true, pbOutput));
+            Modulus = Run(pbOutput => NativeMethods.GetPublicKey(this.m_pRSA, false, pbOutput));
+            Exponent = Run(pbOutput => NativeMethods.GetPublicKey(this.m_pRSA, true, pbOutput));
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace CryptoPPDotNet
         public unsafe void SetPublicKey(byte[] Modulus, byte[] Exponent)
         {
             fixed (byte* pbModulus = Modulus, pbExponent = Exponent)
-                Checked(Module1.SetPublicKey(this.m_pRSA, pbModulus, Modulus.Length, pbExponent, Exponent.Length));
+                Checked(NativeMethods.SetPublicKey(this.m_pRSA, pbModulus, Modulus.Length, pbExponent, Exponent.Length));
         }
 
         private unsafe delegate int NativeCall(byte* pbOutput);
@@ -98,8 +98,8 @@ namespace CryptoPPDotNet
             CryptoPP_RSAES_PKCS15* rsaP = this.m_pRSA;
             if (rsaP != null)
             {
-                Module1.bnz(rsaP);
-                Module1.delete(rsaP);
+                NativeMethods.destruct(rsaP);
+                NativeMethods.delete(rsaP);
             }
             // Clearing the pointer stops a repeated Dispose from freeing the same object twice.
             this.m_pRSA = null;
@@ -110,8 +110,8 @@ namespace CryptoPPDotNet
             CryptoPP_RSAES_PKCS15* rsaP = this.m_pRSA;
             if (rsaP != null)
             {
-                Module1.bnz(rsaP);
-                Module1.delete(rsaP);
+                NativeMethods.destruct(rsaP);
+                NativeMethods.delete(rsaP);
             }
             this.m_pRSA = null;
         }
@@ -127,8 +127,8 @@ namespace CryptoPPDotNet
                 CryptoPP_RSAES_PKCS15* rsaP = this.m_pRSA;
                 if (rsaP != null)
                 {
-                    Module1.bnz(rsaP);
-                    Module1.delete(rsaP);
+                    NativeMethods.destruct(rsaP);
+                    NativeMethods.delete(rsaP);
                 }
                 this.m_pRSA = null;
             }

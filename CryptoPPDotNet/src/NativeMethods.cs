@@ -13,7 +13,7 @@ namespace CryptoPPDotNet
     /// The native calls on CryptoPP_RSAES_PKCS15, built beside this assembly as
     /// libCryptoPP_RSAES_PKCS15.so. The calls that return an int give -1 when they fail.
     /// </summary>
-    internal static unsafe class Module1
+    internal static unsafe class NativeMethods
     {
         private const string Native = "CryptoPP_RSAES_PKCS15";
 
@@ -22,7 +22,7 @@ namespace CryptoPPDotNet
 
         /// <summary>Runs the native object's destructor.</summary>
         [DllImport(Native)]
-        public static extern void bnz(CryptoPP_RSAES_PKCS15* p);
+        public static extern void destruct(CryptoPP_RSAES_PKCS15* p);
 
         /// <summary>Frees the native object's memory.</summary>
         [DllImport(Native, EntryPoint = "deallocate")]
