@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 
 namespace CryptoPPDotNet
@@ -95,11 +94,10 @@ namespace CryptoPPDotNet
 
         private unsafe void DestroyRsa()
         {
-            CryptoPP_RSAES_PKCS15* rsaP = this.m_pRSA;
-            if (rsaP != null)
+            if (this.m_pRSA != null)
             {
-                NativeMethods.destruct(rsaP);
-                NativeMethods.delete(rsaP);
+                NativeMethods.destruct(this.m_pRSA);
+                NativeMethods.delete(this.m_pRSA);
             }
             // Clearing the pointer stops a repeated Dispose from freeing the same object twice.
             this.m_pRSA = null;
@@ -107,16 +105,15 @@ namespace CryptoPPDotNet
 
         private unsafe void FinalizeRsa()
         {
-            CryptoPP_RSAES_PKCS15* rsaP = this.m_pRSA;
-            if (rsaP != null)
+            if (this.m_pRSA != null)
             {
-                NativeMethods.destruct(rsaP);
-                NativeMethods.delete(rsaP);
+                NativeMethods.destruct(this.m_pRSA);
+                NativeMethods.delete(this.m_pRSA);
             }
             this.m_pRSA = null;
         }
 
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual unsafe void Dispose(bool disposing)
         {
             if (!disposing)
             {
@@ -124,11 +121,10 @@ namespace CryptoPPDotNet
             }
             else
             {
-                CryptoPP_RSAES_PKCS15* rsaP = this.m_pRSA;
-                if (rsaP != null)
+                if (this.m_pRSA != null)
                 {
-                    NativeMethods.destruct(rsaP);
-                    NativeMethods.delete(rsaP);
+                    NativeMethods.destruct(this.m_pRSA);
+                    NativeMethods.delete(this.m_pRSA);
                 }
                 this.m_pRSA = null;
             }
