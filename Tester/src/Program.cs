@@ -301,7 +301,7 @@ namespace Tester
 
                 // Output the ASCII value at the appropriate place
                 if(buffer[i]>=32 && buffer[i]<=126)
-                    s3.Append(Encoding.ASCII.GetString(buffer, i, 1).ToString());
+                    s3.Append(Encoding.ASCII.GetString(buffer, i, 1));
                 else
                     s3.Append(".");
             }
