@@ -338,7 +338,7 @@ namespace Tester
         public byte[] BlockEncrypt(RSACryptoServiceProvider RSA, byte[] pbBuffer)
         {
             // MSCrypto does not support buffers > 128 bytes, so we need to chunk explicitly
-            MemoryStream plaintext=new MemoryStream();
+            MemoryStream ciphertext=new MemoryStream();
 
             // MSCrypto only supports PKCS1 padding, we take our size down 11 bytes from the modulus (Win2K compatible behaviour)
             int nOptimalSize=RSA.ExportParameters(false).Modulus.Length-11;
@@ -363,7 +363,7 @@ namespace Tester
                 // padding RSAES_PKCS15 expects in the cross tests, so changing it breaks them.
                 byte[] temp2=RSA.Encrypt(temp, false);
 
-                plaintext.Write(temp2, 0, temp2.Length);
+                ciphertext.Write(temp2, 0, temp2.Length);
                 // Each segment's ciphertext is modulus-sized however short its input was, so the
                 // output is nSegments times the modulus length. The 235-byte example gives 3 * 128
                 // = 384 bytes.
@@ -372,15 +372,15 @@ namespace Tester
 
 
             // Make a buffer of exact size to output to the user
-            byte[] pbPlaintext=new byte[nSize];
+            byte[] pbCiphertext=new byte[nSize];
 
             // Take the data we've encrypted on and put it into the returned buffer
-            plaintext.Seek(0, SeekOrigin.Begin);
+            ciphertext.Seek(0, SeekOrigin.Begin);
             // The stream holds exactly nSize bytes and has been rewound, so this fills the whole
             // result array.
-            plaintext.Read(pbPlaintext, 0, nSize);
+            ciphertext.Read(pbCiphertext, 0, nSize);
 
-            return pbPlaintext;
+            return pbCiphertext;
         }
 
         /// <summary>
